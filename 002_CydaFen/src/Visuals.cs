@@ -66,8 +66,9 @@ namespace CydaFen
             }
         }
 
-        // Solid object on the ground layer with a kinematic body; returned inactive
-        public static GameObject CreateSolidTemplate(string name, bool leftPivot)
+        // Solid object on the ground layer with a kinematic body; returned inactive. A template
+        // that is not solid gets a trigger collider, which does not block.
+        public static GameObject CreateSolidTemplate(string name, bool leftPivot = false, bool solid = true)
         {
             GameObject template = new GameObject(name);
             // The template is deactivated before components are added and is kept across scene
@@ -86,6 +87,7 @@ namespace CydaFen
 
             BoxCollider2D collider = template.AddComponent<BoxCollider2D>();
             collider.size = Vector2.one;
+            collider.isTrigger = !solid;
             // With the left pivot, the sprite spans x from 0 to 1 in local space, so the collider
             // is shifted half a unit to cover it.
             collider.offset = leftPivot ? new Vector2(0.5f, 0f) : Vector2.zero;

@@ -244,7 +244,7 @@ namespace CydaFen.MapObjects
                 // Only X and Y change, and the player's Z is kept; for players, the flash and
                 // sound come from PortalPlayerPatch rather than from here.
                 player.transform.position = new Vector3(p.x, p.y, player.transform.position.z);
-                Log.LogInfo($"Portal {link}: player {player.playerID} teleported");
+                CydaFen.Log.LogInfo($"Portal {link}: player {player.playerID} teleported");
             }
 
             _seen.Clear();
@@ -379,7 +379,7 @@ namespace CydaFen.MapObjects
                 entry.Flash(); exit.Flash();
                 Sounds.Play(Sounds.Portal, exit.Center, 0.8f, 0.08f);
             }
-            catch (Exception e) { Log.LogError($"Portal player patch: {e}"); }
+            catch (Exception e) { CydaFen.Log.LogError($"Portal player patch: {e}"); }
         }
     }
 }
