@@ -59,6 +59,10 @@ namespace UnityEngine
             }
         }
 
+        // The components of the type on every active object
+        public static T[] FindObjectsOfType<T>() where T : Component =>
+            EngineLoop.roots.ToList().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
+
         public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy(original, parent);
