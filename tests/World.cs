@@ -27,7 +27,8 @@ namespace CydaFen.Tests
 
         public static PlayerManager Players => PlayerManager.instance;
 
-        // A fresh scene with the game's managers and a map, entered unless said otherwise
+        // A fresh scene with the game's managers and a map, entered unless said otherwise, after
+        // one frame, in which the plugin registers its explosion handler
         public static Map NewMap(bool entered = true)
         {
             EngineLoop.ResetScene();
@@ -39,6 +40,7 @@ namespace CydaFen.Tests
             new GameObject("PlayerManager").AddComponent<PlayerManager>();
             Map map = new GameObject("Map").AddComponent<Map>();
             map.hasEntered = entered;
+            EngineLoop.Frame();
             return map;
         }
 
