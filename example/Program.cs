@@ -48,6 +48,12 @@ for (int frame = 1; frame <= 150; frame++)
 
 Console.WriteLine("A shot breaks the powder keg:");
 keg.GetComponent<DamagableEvent>().TakeDamage(Vector2.up * 1000f, keg.transform.position, null, player);
+EngineLoop.Frame();
+foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+{
+    Console.WriteLine($"Playing: clip {source.clip.name} ({source.clip.length:F2} s) on '{source.name}'");
+}
+
 EngineLoop.Run(1f);
 
 Console.WriteLine("Map editor, category CydaFen: " + string.Join(", ", MapEditor.Category("CydaFen")));
