@@ -58,7 +58,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public string Location { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
@@ -92,7 +91,6 @@ namespace BepInEx.Logging
 
         public void Log(LogLevel level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
     }
@@ -141,7 +139,7 @@ namespace BepInEx.Bootstrap
                 }
 
                 s_log.LogInfo($"Loading [{metadata.Name} {metadata.Version}]");
-                var info = new PluginInfo { Metadata = metadata, Location = path };
+                var info = new PluginInfo { Location = path };
                 PluginInfos[metadata.GUID] = info;
                 var holder = new GameObject(metadata.Name);
                 UnityEngine.Object.DontDestroyOnLoad(holder);

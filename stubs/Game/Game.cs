@@ -259,7 +259,6 @@ public class NetworkPhysicsObject : MonoBehaviour
     // The push is added to the body's velocity.
     public void BulletPush(Vector2 force, Vector2 localPoint, CharacterData asker)
     {
-        Rigidbody2D body = GetComponent<Rigidbody2D>();
-        body.velocity += force / body.mass;
+        GetComponent<Rigidbody2D>().velocity += force;
     }
 }

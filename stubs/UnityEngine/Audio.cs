@@ -13,8 +13,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int frequency { get; internal set; }
-        public int channels { get; internal set; }
     }
 
     public class AudioSource : Behaviour
@@ -89,8 +87,6 @@ namespace UnityEngine.Networking
                     {
                         name = Path.GetFileNameWithoutExtension(path),
                         length = (float)reader.TotalTime.TotalSeconds,
-                        frequency = reader.SampleRate,
-                        channels = reader.Channels,
                     };
                 }
             }

@@ -63,8 +63,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Component =>
             EngineLoop.roots.ToList().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy(original, parent);
 
         private static Object Copy(Object original, Transform parent)
@@ -136,7 +134,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -246,7 +243,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
@@ -269,7 +265,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> s_layers = new Dictionary<string, int>
         {
             ["Default"] = 0, ["TransparentFX"] = 1, ["Ignore Raycast"] = 2, ["Water"] = 4, ["UI"] = 5,
-            ["Player"] = 8, ["Projectile"] = 9, ["BackgroundObject"] = 10,
+            ["Player"] = 8, ["BackgroundObject"] = 9,
         };
 
         public static int NameToLayer(string layerName) => s_layers.TryGetValue(layerName, out int layer) ? layer : -1;
@@ -277,8 +273,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-
         public static void LogException(Exception exception) => Console.WriteLine($"Exception: {exception}");
     }
 }

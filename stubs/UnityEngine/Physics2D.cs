@@ -131,21 +131,12 @@ namespace UnityEngine
     {
         public Collider2D collider;
         public float distance;
-        public Vector2 point;
-
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public class Collision2D
     {
-        public Collider2D collider;
-        public Collider2D otherCollider;
         public Rigidbody2D rigidbody;
         public Vector2 relativeVelocity;
-
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public static class Physics2D
@@ -184,7 +175,6 @@ namespace UnityEngine
                     {
                         collider = collider,
                         distance = entry.Value * length,
-                        point = start + (end - start) * entry.Value,
                     });
                 }
             }
@@ -235,8 +225,6 @@ namespace UnityEngine
         {
             var collision = new Collision2D
             {
-                collider = other,
-                otherCollider = self,
                 rigidbody = other.attachedRigidbody,
                 relativeVelocity = relativeVelocity,
             };

@@ -22,7 +22,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
 
         public Vector3 position
         {
@@ -51,8 +50,6 @@ namespace UnityEngine
             Vector3 scale = lossyScale;
             return new Vector3(local.x / scale.x, local.y / scale.y, scale.z != 0f ? local.z / scale.z : local.z);
         }
-
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
