@@ -63,15 +63,12 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Component =>
             EngineLoop.roots.ToList().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy(original, parent);
-
-        private static Object Copy(Object original, Transform parent)
+        public static GameObject Instantiate(GameObject original, Transform parent)
         {
-            GameObject source = original as GameObject ?? ((Component)original).gameObject;
-            GameObject copy = CopyHierarchy(source, parent);
-            copy.name = source.name + "(Clone)";
+            GameObject copy = CopyHierarchy(original, parent);
+            copy.name = original.name + "(Clone)";
             copy.Activate();
-            return original is Component component ? copy.GetComponent(component.GetType()) : copy;
+            return copy;
         }
 
         private static GameObject CopyHierarchy(GameObject source, Transform parent)
