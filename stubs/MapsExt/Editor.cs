@@ -57,8 +57,7 @@ namespace MapsExt.Editor
 
         public void TakeSnaphot() =>
             Snapshots.Add(_placed.Keys.Where(o => o != null).SelectMany(o => MapObjectManager.PropertiesOf(_placed[o].GetType())
-                .Select(p => (IProperty)typeof(InspectorTarget).GetMethod(nameof(InspectorTarget.ReadProperty)).MakeGenericMethod(p.PropertyType)
-                    .Invoke(new InspectorTarget(o), null))).ToList());
+                .Select(p => MapObjectManager.Read(p.PropertyType, o, typeof(EditorPropertySerializerAttribute)))).ToList());
     }
 }
 
@@ -89,7 +88,7 @@ namespace MapsExt.Editor.Properties
 
         public GameObject GameObject { get; }
 
-        public T ReadProperty<T>() where T : IProperty => MapObjectManager.Read<T>(GameObject, typeof(EditorPropertySerializerAttribute));
+        public T ReadProperty<T>() where T : IProperty => (T)MapObjectManager.Read(typeof(T), GameObject, typeof(EditorPropertySerializerAttribute));
 
         public void WriteProperty<T>(T property) where T : IProperty => MapObjectManager.Write(property, GameObject, typeof(EditorPropertySerializerAttribute));
     }

@@ -92,8 +92,8 @@ namespace MapsExt
             Call(writer, "WriteProperty", Serializer(property.GetType(), attributeType), property, target);
         }
 
-        internal static T Read<T>(GameObject instance, Type attributeType) where T : IProperty =>
-            (T)Call(typeof(IPropertyReader<T>), "ReadProperty", Serializer(typeof(T), attributeType), instance);
+        internal static IProperty Read(Type propertyType, GameObject instance, Type attributeType) =>
+            (IProperty)Call(typeof(IPropertyReader<>).MakeGenericType(propertyType), "ReadProperty", Serializer(propertyType, attributeType), instance);
 
         private static object Call(Type contract, string method, object target, params object[] args)
         {
