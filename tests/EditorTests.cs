@@ -22,6 +22,7 @@ namespace CydaFen.Tests
         [Fact]
         public void EditorListsAndPlacesEachHazardWithItsBehaviourAndValues()
         {
+            World.NewMap();
             Assert.Equal(new[] { "Flipper", "Laser", "Launcher", "Portal", "Powder Keg", "Tesla Coil" }, MapEditor.Category("CydaFen"));
             var editor = new MapEditor();
             Assert.Equal(4f, Place(editor, new LaserData { OnTime = new LaserOnTimeProperty(4f) }).GetComponent<LaserMono>().onTime);

@@ -45,6 +45,7 @@ namespace CydaFen.Tests
         [Fact]
         public void MissingClipIsLoggedAndTheRestStillLoad()
         {
+            World.NewMap();
             string folder = Directory.CreateTempSubdirectory().FullName;
             File.Copy(Path.Combine(Path.GetDirectoryName(typeof(CydaFen).Assembly.Location), "Tesla_Electrocute.ogg"), Path.Combine(folder, "Tesla_Electrocute.ogg"));
             AudioClip before = Sounds.TeslaElectrocute;
