@@ -18,6 +18,8 @@ namespace MapsExt
     public static class MapObjectManager
     {
         private static readonly Dictionary<string, GameObject> s_assets = new Dictionary<string, GameObject>();
+        private static readonly Dictionary<Type, (int assemblies, List<(Type type, Attribute attribute)> classes)> s_registered =
+            new Dictionary<Type, (int, List<(Type, Attribute)>)>();
 
         // The game's "Ground" and "Box Destructible" prefabs, kept inactive like templates; other
         // names give null.
@@ -76,12 +78,23 @@ namespace MapsExt
                 dataType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
                     .Where(p => typeof(IProperty).IsAssignableFrom(p.PropertyType)));
 
-        // Classes of the loaded assemblies that carry exactly this attribute
-        internal static IEnumerable<(Type type, Attribute attribute)> Registered(Type attributeType) =>
-            AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => a == typeof(MapObjectManager).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(MapObjectManager).Assembly.GetName().Name))
-                .SelectMany(a => a.GetTypes())
-                .SelectMany(t => t.GetCustomAttributes(false).OfType<Attribute>().Where(a => a.GetType() == attributeType).Select(a => (t, a)));
+        // Classes of the loaded assemblies that carry exactly this attribute, found again only
+        // once another assembly has loaded
+        internal static List<(Type type, Attribute attribute)> Registered(Type attributeType)
+        {
+            Assembly[] loaded = AppDomain.CurrentDomain.GetAssemblies();
+            if (!s_registered.TryGetValue(attributeType, out var known) || known.assemblies != loaded.Length)
+            {
+                known = (loaded.Length, loaded
+                    .Where(a => a == typeof(MapObjectManager).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(MapObjectManager).Assembly.GetName().Name))
+                    .SelectMany(a => a.GetTypes())
+                    .SelectMany(t => t.GetCustomAttributes(false).OfType<Attribute>().Where(a => a.GetType() == attributeType).Select(a => (t, a)))
+                    .ToList());
+                s_registered[attributeType] = known;
+            }
+
+            return known.classes;
+        }
 
         private static object Serializer(Type propertyType, Type attributeType) =>
             Activator.CreateInstance(Registered(attributeType).First(r => ((PropertySerializerAttribute)r.attribute).PropertyType == propertyType).type);
