@@ -100,6 +100,17 @@ namespace CydaFen.Tests
         }
 
         [Fact]
+        public void ACycleShorterThanTheSwingStillKicksOnTheUpswing()
+        {
+            Map map = World.NewMap();
+            Player onArm = World.AddPlayer(3f, 1f);
+            GameObject flipper = World.Spawn(new FlipperData { Scale = new ScaleProperty(4f, 0.5f), Interval = new KickerIntervalProperty(0.6f) }, map);
+            EngineLoop.Run(1.32f);
+            Assert.Equal(55f, flipper.transform.eulerAngles.z, 2);
+            Assert.Equal(3, onArm.data.healthHandler.forces.Count);
+        }
+
+        [Fact]
         public void NegativeAngleSwingsAndKicksToTheOtherSide()
         {
             Map map = World.NewMap();

@@ -28,16 +28,17 @@ namespace CydaFen.MapObjects
         /// <summary>
         /// Returns how far the flipper is raised, from 0 at rest to 1 fully up. With a 3 s cycle it
         /// rests until 2.3 s, rises linearly to 2.4 s, holds until 2.75 s and eases back down by 3
-        /// s.
+        /// s. A cycle under 0.7 s rises at its start and holds for less.
         /// </summary>
         private float Raise(float t)
         {
-            float up = Cycle - UpTime - HoldTime - DownTime;
+            float up = Mathf.Max(0f, Cycle - UpTime - HoldTime - DownTime);
+            float hold = Cycle - up - UpTime - DownTime;
             if (t < up) return 0f;
             t -= up;
             if (t < UpTime) return t / UpTime;
-            if (t < UpTime + HoldTime) return 1f;
-            return 1f - Mathf.SmoothStep(0f, 1f, (t - UpTime - HoldTime) / DownTime);
+            if (t < UpTime + hold) return 1f;
+            return 1f - Mathf.SmoothStep(0f, 1f, (t - UpTime - hold) / DownTime);
         }
 
         private void FixedUpdate()
@@ -52,7 +53,7 @@ namespace CydaFen.MapObjects
 
             // One sweep over the whole upswing: anything it passes over is kicked, exactly
             // once per turn.
-            float startT = Cycle - UpTime - HoldTime - DownTime;
+            float startT = Mathf.Max(0f, Cycle - UpTime - HoldTime - DownTime);
             bool upswing = t >= startT && t < startT + UpTime;
             if (upswing)
             {

@@ -34,8 +34,10 @@ namespace CydaFen.MapObjects
         private float Raise(float t)
         {
             // The swing takes the last 0.7 s of each cycle. With a 3 s cycle, the arm rests until
-            // 2.3 s, rises linearly until 2.4 s, holds until 2.75 s and eases down by 3 s.
-            float timeUp = Cycle - UpTime - HoldTime - DownTime;
+            // 2.3 s, rises linearly until 2.4 s, holds until 2.75 s and eases down by 3 s. A cycle
+            // under 0.7 s rises at its start and holds for less.
+            float timeUp = Mathf.Max(0f, Cycle - UpTime - HoldTime - DownTime);
+            float holdTime = Cycle - timeUp - UpTime - DownTime;
             if (t < timeUp)
             {
                 return 0f;
@@ -47,9 +49,9 @@ namespace CydaFen.MapObjects
                 return t / UpTime;
             }
 
-            return t < UpTime + HoldTime
+            return t < UpTime + holdTime
                 ? 1f
-                : 1f - Mathf.SmoothStep(0f, 1f, (t - UpTime - HoldTime) / DownTime);
+                : 1f - Mathf.SmoothStep(0f, 1f, (t - UpTime - holdTime) / DownTime);
         }
 
         private void FixedUpdate()
@@ -62,7 +64,7 @@ namespace CydaFen.MapObjects
             float t = CycleTime;
             Body.MoveRotation(_restAngle + flipAngle * Raise(t));
 
-            float timeUp = Cycle - UpTime - HoldTime - DownTime;
+            float timeUp = Mathf.Max(0f, Cycle - UpTime - HoldTime - DownTime);
             if (t >= timeUp && t < timeUp + UpTime)
             {
                 float length = Mathf.Abs(transform.lossyScale.x);

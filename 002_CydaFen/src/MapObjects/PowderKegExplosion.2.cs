@@ -296,6 +296,9 @@ namespace CydaFen.MapObjects
             // The object, and the ray reach it holds, lives a little past the visible effect
             // before it is destroyed.
             yield return new WaitForSeconds(ChainDelay);
+            Destroy(ring);
+            Destroy(blast);
+            Destroy(core);
             Destroy(gameObject);
         }
 

@@ -344,6 +344,9 @@ namespace CydaFen.MapObjects
 
             // Destroying the object also stops any coroutine still running on it.
             yield return new WaitForSeconds(ChainDelay);
+            Destroy(ring);
+            Destroy(blast);
+            Destroy(core);
             Destroy(gameObject);
         }
 
