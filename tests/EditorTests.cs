@@ -1,6 +1,6 @@
 /*
- * J9 and J10: the editor plugin's CydaFen objects, placed through the map editor, and their
- * inspector sliders.
+ * The editor plugin's CydaFen objects, placed through the map editor, and their inspector
+ * sliders.
  */
 using System.Linq;
 using CydaFen.MapObjects;

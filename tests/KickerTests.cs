@@ -1,5 +1,5 @@
 /*
- * J3 and J4: launchers and flippers kick what is in front of them once per cycle; the settings
+ * Launchers and flippers kick what is in front of them once per cycle; the settings
  * writers and their rules.
  */
 using System.Linq;

@@ -1,6 +1,6 @@
 /*
- * J2: the laser's phases and owner-only damage; J8: the hazards' clock, kept by the map and synced
- * by the master through ChildRPC.
+ * The laser's phases and owner-only damage; the hazards' clock, kept by the map and synced by
+ * the master through ChildRPC.
  */
 using System.Linq;
 using CydaFen.MapObjects;

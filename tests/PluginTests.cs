@@ -1,5 +1,5 @@
 /*
- * J1: the runtime plugin's start (patches, credits, sounds, explosion handler) and the sound rules.
+ * The runtime plugin's start (patches, credits, sounds, explosion handler) and the sound rules.
  */
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 /*
- * J5: portal pads pair by link in sibling order and carry players and loose bodies to the partner;
+ * Portal pads pair by link in sibling order and carry players and loose bodies to the partner;
  * the player patch notices a jump between linked pads.
  */
 using System.Linq;

@@ -1,5 +1,5 @@
 /*
- * J6: the powder keg, from a killing shot through the patch and ChildRPC to the explosion, its
+ * The powder keg, from a killing shot through the patch and ChildRPC to the explosion, its
  * range, cover, chain, impacts and the master's fallback; PlayerDps.
  */
 using CydaFen.MapObjects;

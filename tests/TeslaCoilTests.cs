@@ -1,5 +1,5 @@
 /*
- * J7: the tesla coil charges, waits primed and overloads on living players in range with no wall
+ * The tesla coil charges, waits primed and overloads on living players in range with no wall
  * between, damaging the ones owned here, drawing bolts and looping its buzz.
  */
 using System.Linq;
