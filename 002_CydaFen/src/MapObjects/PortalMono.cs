@@ -146,17 +146,17 @@ namespace CydaFen.MapObjects
             // Picks the smallest sibling index above this pad's, or else the smallest overall.
             // With link-2 pads at indexes 1, 4 and 7, pad 4 leads to 7, pad 7 wraps to 1 and pad 1
             // goes to 4, while a lone pad gets null.
-            PortalMono below = null, lowest = null;
+            PortalMono next = null, lowest = null;
             int siblingIndex = transform.GetSiblingIndex();
-            int bestBelow = int.MaxValue, bestLow = int.MaxValue;
+            int bestNext = int.MaxValue, bestLow = int.MaxValue;
             foreach (var other in All)
             {
                 if (other == this || other.link != link || other._map != _map || !other.isActiveAndEnabled) continue;
-                int other_index = other.transform.GetSiblingIndex();
-                if (other_index < bestLow) { bestLow = other_index; lowest = other; }
-                if (other_index > siblingIndex && other_index < bestBelow) { bestBelow = other_index; below = other; }
+                int otherIndex = other.transform.GetSiblingIndex();
+                if (otherIndex < bestLow) { bestLow = otherIndex; lowest = other; }
+                if (otherIndex > siblingIndex && otherIndex < bestNext) { bestNext = otherIndex; next = other; }
             }
-            return below ?? lowest;
+            return next ?? lowest;
         }
 
         public void Flash(float amount = 1f)
@@ -289,18 +289,18 @@ namespace CydaFen.MapObjects
                 // The set is typed as UnityEngine.Object, so this check uses Unity's null
                 // comparison and also catches destroyed objects.
                 if (thing == null) { _gone.Add(thing); continue; }
-                Vector2 thing_position;
+                Vector2 thingPosition;
                 if (thing is Player player)
                 {
-                    thing_position = player.transform.position;
+                    thingPosition = player.transform.position;
                     if (player.data.dead) { _gone.Add(thing); continue; }
                 }
-                else if (thing is Rigidbody2D body) thing_position = body.worldCenterOfMass;
+                else if (thing is Rigidbody2D body) thingPosition = body.worldCenterOfMass;
                 else { _gone.Add(thing); continue; }
                 // Release needs a distance greater than Radius + 0.3, so an arrival has to clearly
                 // move away before this pad can take it again; one at 1.2 from a radius-1 pad is
                 // still held.
-                if (Vector2.Distance(thing_position, Center) > Radius + 0.3f) _gone.Add(thing);
+                if (Vector2.Distance(thingPosition, Center) > Radius + 0.3f) _gone.Add(thing);
             }
             foreach (var thing in _gone) _justArrived.Remove(thing);
         }
@@ -309,22 +309,21 @@ namespace CydaFen.MapObjects
         // or -1 if it doesn't.
         internal float SegmentEntry(Vector2 from, Vector2 to)
         {
-            Vector2 c = Center; float r = Radius;
-            Vector2 fromCenter = from - c;
-            // Solves |fromCenter + t·delta|² = r² as the quadratic a·t² + b·t + c = 0, with a =
-            // deltaCentered, b = deltaFromCenter and c = cGap, and takes the smaller root, which
-            // is the first crossing.
-            float cGap = Vector2.Dot(fromCenter, fromCenter) - r * r;
-            if (cGap <= 0f) return -1f;             // already within the pad footprint: not an entry
+            Vector2 center = Center; float r = Radius;
+            Vector2 fromCenter = from - center;
+            // Solves |fromCenter + t·delta|² = r² as the quadratic a·t² + b·t + c = 0 and takes
+            // the smaller root, which is the first crossing.
+            float c = Vector2.Dot(fromCenter, fromCenter) - r * r;
+            if (c <= 0f) return -1f;    // already within the pad footprint: not an entry
             Vector2 delta = to - from;
-            float deltaCentered = Vector2.Dot(delta, delta);
-            if (deltaCentered < 1e-8f) return -1f;  // no travel
-            float deltaFromCenter = 2f * Vector2.Dot(fromCenter, delta);
-            float discriminant = deltaFromCenter * deltaFromCenter - 4f * deltaCentered * cGap;
+            float a = Vector2.Dot(delta, delta);
+            if (a < 1e-8f) return -1f;  // no travel
+            float b = 2f * Vector2.Dot(fromCenter, delta);
+            float discriminant = b * b - 4f * a * c;
             if (discriminant < 0f) return -1f;
             // For a unit pad at the origin and a segment from (-3, 0) to (3, 0): c = 8, a = 36, b
             // = -36 and the discriminant is 144, so t = (36 − 12) / 72 ≈ 0.33, the point (-1, 0).
-            float t = (-deltaFromCenter - Mathf.Sqrt(discriminant)) / (2f * deltaCentered);
+            float t = (-b - Mathf.Sqrt(discriminant)) / (2f * a);
             return t >= 0f && t <= 1f ? t : -1f;
         }
 
