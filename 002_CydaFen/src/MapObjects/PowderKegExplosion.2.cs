@@ -289,7 +289,7 @@ namespace CydaFen.MapObjects
                 Shape(blast, _radius * speed, new(1.0f, 0.55f, 0.10f, 0.55f * (1.0f - progress)));
                 Shape(ring, _radius * Mathf.Min(1.0f, speed * 1.08f), new(1.0f, 0.30f, 0.10f, 0.80f * (1.0f - progress) * (1.0f - progress)));
                 // The core starts at 45% of the radius and shrinks to nothing.
-                Shape(core, _radius * EffectDuration * (1.0f - progress), new(1.0f, 0.95f, 0.60f, 0.95f * (1.0f - progress)));
+                Shape(core, _radius * 0.45f * (1.0f - progress), new(1.0f, 0.95f, 0.60f, 0.95f * (1.0f - progress)));
                 yield return null;
             }
 

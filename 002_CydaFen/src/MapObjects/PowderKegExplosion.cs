@@ -143,16 +143,15 @@ namespace CydaFen.MapObjects
             DamageLocalPlayers();
             StartCoroutine(Effect());
 
-            // Maps the radius 4–12 to volume 0.7–1. The shake below uses the same fraction, since
-            // MaxRadius - MinRadius is 8.
+            // Maps the radius 4–12 to volume 0.7–1. The shake below uses the same fraction.
             var t = (_radius - MinRadius) / (MaxRadius - MinRadius);
             Sounds.Play(Sounds.PowderKegExplosion, _center, Mathf.Lerp(0.7f, 1f, t), 0.06f);
 
             // A failed shake is logged so that the host's surroundings pass below still starts.
             try
             {
-                var angle = UnityEngine.Random.insideUnitCircle.normalized * Mathf.Lerp(6f, 14f, (_radius - MinRadius) / 8f);
-                GamefeelManager.GameFeel(angle);
+                var shake = UnityEngine.Random.insideUnitCircle.normalized * Mathf.Lerp(6f, 14f, t);
+                GamefeelManager.GameFeel(shake);
             }
             catch (System.Exception e)
             {
@@ -167,7 +166,7 @@ namespace CydaFen.MapObjects
         private void DamageLocalPlayers()
         {
             // The attacker is passed as the damaging player, or null when none is known.
-            var dead = _attackerId >= 0
+            var attacker = _attackerId >= 0
                 ? PlayerManager.instance.players.Find(p => p.playerID == _attackerId)
                 : null;
 
@@ -212,7 +211,7 @@ namespace CydaFen.MapObjects
 
                 // Damage and force point away from the centre, so the length of this vector is the
                 // damage dealt.
-                player.data.healthHandler.CallTakeDamage(direction * _damage * damageFraction, _center, null, dead, true);
+                player.data.healthHandler.CallTakeDamage(direction * _damage * damageFraction, _center, null, attacker, true);
                 player.data.healthHandler.CallTakeForce(direction * PlayerForce * damageFraction,
                     ForceMode2D.Impulse);
             }
@@ -336,7 +335,7 @@ namespace CydaFen.MapObjects
                     new Color(1f, 0.3f, 0.1f, 0.8f * (1f - normalized) * (1f - normalized)));
                 // The core starts at 0.45 of the radius and shrinks to nothing. The sorting orders
                 // stack the core over the blast over the ring.
-                Shape(core, _radius * EffectDuration * (1f - normalized),
+                Shape(core, _radius * 0.45f * (1f - normalized),
                     new Color(1f, 0.95f, 0.6f, 0.95f * (1f - normalized)));
 
                 yield return null;
