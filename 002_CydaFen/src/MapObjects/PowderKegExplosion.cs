@@ -42,7 +42,7 @@ namespace CydaFen.MapObjects
 
         public static float DamageFor(float dps) => Mathf.Min(dps * DpsMultiplier, MaxDamage);
         public static float RadiusFor(float dps) =>
-            Mathf.Clamp(BaseRadius * Mathf.Sqrt(Mathf.Max(0f, dps) / 70f), MinRadius, MaxRadius);
+            Mathf.Clamp(BaseRadius * Mathf.Sqrt(Mathf.Max(0f, dps) / PlayerDps.Base), MinRadius, MaxRadius);
 
         // Kegs whose explosion we have already played, per kegId, so the RPC and the
         // local fallback never both happen. Entries count for a few seconds only.

@@ -118,7 +118,7 @@ namespace CydaFen.MapObjects
 
             CydaFen.Log.LogInfo($"Powder keg {KegId} hit by {other.name} at {other.velocity.magnitude:F1} u/s");
             // 70 DPS gives a radius of 6 and damage of 175.
-            Detonate(70f);
+            Detonate(PlayerDps.Base);
         }
 
         public void Detonate(float dps)
@@ -150,7 +150,7 @@ namespace CydaFen.MapObjects
 
             // A killer's own estimate wins. Otherwise the value given to Detonate is used, or 70
             // without one.
-            var dps = killer != null ? PlayerDps.Estimate(killer) : (PendingDps ?? 70f);
+            var dps = killer != null ? PlayerDps.Estimate(killer) : (PendingDps ?? PlayerDps.Base);
             CydaFen.Log.LogInfo(
                 $"Powder keg {KegId} destroyed by {(killer != null ? "player " + killer.playerID : "environment")}, DPS {dps:F0}");
 
@@ -174,7 +174,7 @@ namespace CydaFen.MapObjects
             // True only if this client has already played the explosion for this id.
             if (!PowderKegExplosion.HasExploded(kegId))
             {
-                var dps = lastPlayer != null ? PlayerDps.Estimate(lastPlayer) : (pendingDps ?? 70f);
+                var dps = lastPlayer != null ? PlayerDps.Estimate(lastPlayer) : (pendingDps ?? PlayerDps.Base);
                 CydaFen.Log.LogWarning($"Powder keg {kegId}: no explosion received, host fallback with DPS {dps:F0}");
                 PowderKegExplosion.Call(center, dps, kegId, -1, lastPlayer != null ? lastPlayer.playerID : pendingAttacker);
             }
