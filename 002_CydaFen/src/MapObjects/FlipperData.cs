@@ -13,7 +13,7 @@ namespace CydaFen.MapObjects
         public const float DefaultPower = 35f;
 
         [SerializeField]
-        private float _interval = 3f;
+        private float _interval = KickerIntervalProperty.Default;
 
         [SerializeField]
         private float _delay;
@@ -22,7 +22,7 @@ namespace CydaFen.MapObjects
         private float _power = DefaultPower;
 
         [SerializeField]
-        private float _flipAngle = 55f;
+        private float _flipAngle = FlipAngleProperty.Default;
 
         /// <summary>
         /// Each get wraps the current float in a new property object, and each set keeps only its

@@ -12,7 +12,7 @@ namespace CydaFen.MapObjects
     // down, kicking whatever is on top during the swing up.
     public class FlipperMono : KickerMono
     {
-        public float flipAngle = 55f;
+        public float flipAngle = FlipAngleProperty.Default;
 
         private float _restAngle;
 

@@ -15,7 +15,7 @@ namespace CydaFen.MapObjects
     // sprite; the root's own sprite is hidden.
     public abstract class KickerMono : SyncedCycleMono
     {
-        public float interval = 3f;
+        public float interval = KickerIntervalProperty.Default;
         public float power;
 
         /// <summary>

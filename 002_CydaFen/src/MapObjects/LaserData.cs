@@ -12,13 +12,13 @@ namespace CydaFen.MapObjects
     public class LaserData : SpatialMapObjectData
     {
         [SerializeField]
-        private float _offTime = 3f;
+        private float _offTime = LaserOffTimeProperty.Default;
 
         [SerializeField]
-        private float _warnTime = 1f;
+        private float _warnTime = LaserWarnTimeProperty.Default;
 
         [SerializeField]
-        private float _onTime = 2f;
+        private float _onTime = LaserOnTimeProperty.Default;
 
         [SerializeField]
         private float _delay;

@@ -16,9 +16,9 @@ namespace CydaFen.MapObjects
 {
     public class LaserMono : SyncedCycleMono
     {
-        public float offTime = 3f;
-        public float warnTime = 1f;
-        public float onTime = 2f;
+        public float offTime = LaserOffTimeProperty.Default;
+        public float warnTime = LaserWarnTimeProperty.Default;
+        public float onTime = LaserOnTimeProperty.Default;
         private const float DamageTick = 0.1f;
         private const float MaxHealthPerSecond = 2f;
 
@@ -192,8 +192,8 @@ namespace CydaFen.MapObjects
     }
 
     /// <summary>
-    /// Editor values for the laser timings; the defaults of 3, 1 and 2 match LaserMono's own field
-    /// initialisers.
+    /// Editor values for the laser timings; their defaults of 3, 1 and 2 also start LaserMono's
+    /// and LaserData's fields.
     /// </summary>
     public class LaserOffTimeProperty : FloatProperty
     {

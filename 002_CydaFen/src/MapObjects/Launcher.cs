@@ -37,7 +37,7 @@ namespace CydaFen.MapObjects
             set => _power = value.Value;
         }
 
-        [SerializeField] private float _interval = 3f;
+        [SerializeField] private float _interval = KickerIntervalProperty.Default;
         [SerializeField] private float _delay;
         [SerializeField] private float _power = DefaultPower;
     }
