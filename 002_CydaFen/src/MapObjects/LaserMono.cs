@@ -157,11 +157,11 @@ namespace CydaFen.MapObjects
             Vector2 center = transform.position;
             // The query box takes the object's world scale as its size and its Z rotation as its
             // angle.
-            Vector2 halfExtents = new Vector2(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y));
+            Vector2 size = new Vector2(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y));
             float angle = transform.eulerAngles.z;
 
             _hitThisFrame.Clear();
-            foreach (var col in Physics2D.OverlapBoxAll(center, halfExtents, angle))
+            foreach (var col in Physics2D.OverlapBoxAll(center, size, angle))
             {
                 var player = col.GetComponentInParent<Player>();
                 if (player != null) _hitThisFrame.Add(player);
