@@ -60,21 +60,21 @@ namespace CydaFen.MapObjects
 
             // Keep every machine on the same clock. The key is built from the level ID and the sibling index of the
             // object, which are the same on every machine; the master client sends its elapsed time whenever a loop wraps.
-            var host = MapManager.instance != null ? MapManager.instance.GetComponent<ChildRPC>() : null;
-            if (host != null)
+            var childRpc = MapManager.instance != null ? MapManager.instance.GetComponent<ChildRPC>() : null;
+            if (childRpc != null)
             {
                 // GetType().Name keeps two different hazard kinds at the same sibling index apart.
                 _rpcKey = $"CydaFen {GetType().Name} {_map.GetFieldValue("levelID")} {transform.GetSiblingIndex()}";
-                host.childRPCsVector2[_rpcKey] = data => _elapsed = data.x;
+                childRpc.childRPCsVector2[_rpcKey] = data => _elapsed = data.x;
             }
         }
 
         protected virtual void OnDestroy()
         {
-            var host = MapManager.instance != null ? MapManager.instance.GetComponent<ChildRPC>() : null;
+            var childRpc = MapManager.instance != null ? MapManager.instance.GetComponent<ChildRPC>() : null;
             // Without removing the handler, the shared ChildRPC table would keep a callback into
             // this destroyed component.
-            if (_rpcKey != null && host != null) host.childRPCsVector2.Remove(_rpcKey);
+            if (_rpcKey != null && childRpc != null) childRpc.childRPCsVector2.Remove(_rpcKey);
         }
 
         protected virtual void Update()
