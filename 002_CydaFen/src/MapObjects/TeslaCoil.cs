@@ -119,8 +119,7 @@ namespace CydaFen.MapObjects
         public float damagePercent = TeslaDamageProperty.Default;
 
         /// <summary>
-        /// Seconds between damage ticks. It is also the floor for chargeTime and extra offset on
-        /// bolt branches.
+        /// Seconds between damage ticks. It is also the floor for chargeTime.
         /// </summary>
         private const float DamageTick = 0.1f;
 
@@ -345,7 +344,7 @@ namespace CydaFen.MapObjects
                 var dir = ((Vector2)p.transform.position - Top).normalized;
                 if (dir == Vector2.zero) dir = Vector2.up;
 
-                ((Damagable)p.data.healthHandler).CallTakeDamage(dir * (p.data.maxHealth * damagePercent / 100f * DamageTick),
+                p.data.healthHandler.CallTakeDamage(dir * (p.data.maxHealth * damagePercent / 100f * DamageTick),
                     Top, null, null, true);
             }
         }
@@ -480,7 +479,7 @@ namespace CydaFen.MapObjects
                 var clips = Sounds.TeslaIdle;
                 // A random idle clip plays at the emitter with each crackle, but only when clips
                 // exist.
-                if (clips.Count > 0) Sounds.Play(clips[Random.Range(0, clips.Count)], Top, 0.5f, DamageTick);
+                if (clips.Count > 0) Sounds.Play(clips[Random.Range(0, clips.Count)], Top, 0.5f, 0.1f);
             }
             else if (Time.time >= _crackleUntil)
             {
@@ -641,7 +640,7 @@ namespace CydaFen.MapObjects
                     // stroke's length.
                     var end = (Vector2)fork + (Vector2)bd * distance * Random.Range(0.15f, 0.3f);
 
-                    Set(_branches[i], Jagged(fork, end, 0.25f * _size + DamageTick, 3),
+                    Set(_branches[i], Jagged(fork, end, 0.25f * _size + 0.1f, 3),
                         0.12f * _size, new Color(BodyColor.r, BodyColor.g, BodyColor.b, 0.75f * alpha));
                 }
 
