@@ -33,10 +33,9 @@ namespace CydaFen.Editor.MapObjects
     public class EditorPowderKegPropertySerializer : PowderKegPropertySerializer, IPropertyReader<PowderKegProperty>
     {
         /// <summary>
-        /// Hides the base reader and always returns a fresh default property, so nothing is read
-        /// from the editor instance.
+        /// Always returns a fresh default property, so nothing is read from the editor instance.
         /// </summary>
-        public new PowderKegProperty ReadProperty(GameObject instance)
+        public PowderKegProperty ReadProperty(GameObject instance)
         {
             return new PowderKegProperty();
         }

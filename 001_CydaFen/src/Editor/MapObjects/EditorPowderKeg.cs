@@ -29,11 +29,10 @@ namespace CydaFen.Editor.MapObjects
     public class EditorPowderKegPropertySerializer : PowderKegPropertySerializer, IPropertyReader<PowderKegProperty>
     {
         /// <summary>
-        /// Hides the base ReadProperty, and calls made through
-        /// IPropertyReader&lt;PowderKegProperty&gt; land here because the class lists that
-        /// interface again. The instance is never inspected.
+        /// Reads for IPropertyReader&lt;PowderKegProperty&gt;, which the runtime serializer does not
+        /// implement. The instance is never inspected.
         /// </summary>
-        public new PowderKegProperty ReadProperty(GameObject instance)
+        public PowderKegProperty ReadProperty(GameObject instance)
         {
             return new PowderKegProperty();
         }
