@@ -77,8 +77,8 @@ namespace CydaFen.MapObjects
             // the laser draws only its own layers.
             var mask = GetComponent<SpriteMask>();
             if (mask != null) Destroy(mask);
-            var designer = GetComponent<SpriteRenderer>();
-            if (designer != null && designer.enabled) designer.enabled = false;
+            var parent = GetComponent<SpriteRenderer>();
+            if (parent != null && parent.enabled) parent.enabled = false;
 
             UpdateVisuals();
         }

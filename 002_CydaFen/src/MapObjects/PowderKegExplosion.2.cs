@@ -412,14 +412,14 @@ namespace CydaFen.MapObjects
                 return;
 
             // Every sprite under the crate is hidden, not just the one used for the size.
-            foreach (var hex in GetComponentsInChildren<SpriteRenderer>())
-                hex.enabled = false;
+            foreach (var renderer in GetComponentsInChildren<SpriteRenderer>())
+                renderer.enabled = false;
 
-            var body = boxRenderer.sprite.bounds;
+            var bounds = boxRenderer.sprite.bounds;
             var keg = Visuals.CreateSprite("Keg body", boxRenderer.transform, Visuals.Square, KegColor, boxRenderer.sortingOrder);
             keg.sortingLayerID = boxRenderer.sortingLayerID;
-            keg.transform.localPosition = body.center;
-            keg.transform.localScale = new Vector3(body.size.x, body.size.y, 1.0f);
+            keg.transform.localPosition = bounds.center;
+            keg.transform.localScale = new Vector3(bounds.size.x, bounds.size.y, 1.0f);
 
             foreach (float y in new[] { -0.28f, 0.28f })
             {

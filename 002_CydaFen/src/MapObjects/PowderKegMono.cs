@@ -85,10 +85,10 @@ namespace CydaFen.MapObjects
 
             foreach (var y in new float[] { -0.28f, 0.28f })
             {
-                var loop = Visuals.CreateSprite("Hoop", body.transform, Visuals.Square, HoopColor, original.sortingOrder + 1);
-                loop.sortingLayerID = original.sortingLayerID;
-                loop.transform.localPosition = new Vector3(0f, y, 0f);
-                loop.transform.localScale = new Vector3(1f, 0.1f, 1f);
+                var hoop = Visuals.CreateSprite("Hoop", body.transform, Visuals.Square, HoopColor, original.sortingOrder + 1);
+                hoop.sortingLayerID = original.sortingLayerID;
+                hoop.transform.localPosition = new Vector3(0f, y, 0f);
+                hoop.transform.localScale = new Vector3(1f, 0.1f, 1f);
             }
         }
 
